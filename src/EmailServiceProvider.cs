@@ -1,0 +1,9 @@
+namespace Substantive.Infrastructure.EmailSender;
+
+public enum EmailServiceProvider
+{
+    None,
+    Smtp,
+    MailGun,
+    SendGrid
+}

@@ -1,0 +1,8 @@
+namespace Substantive.Infrastructure.EmailSender;
+
+public enum MailPriority
+{
+    Normal,
+    Low,
+    High
+}
