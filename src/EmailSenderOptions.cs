@@ -71,6 +71,9 @@ public class EmailSenderOptions : IValidatableObject
                 }
                 break;
 
+            case EmailServiceProvider.AzureAD:
+                break;
+
             default:
                 yield return new ValidationResult(
                         "Misconfigured: EmailServiceProvider value is missing or invalid.",

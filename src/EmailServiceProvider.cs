@@ -5,5 +5,6 @@ public enum EmailServiceProvider
     None,
     Smtp,
     MailGun,
-    SendGrid
+    SendGrid,
+    AzureAD
 }

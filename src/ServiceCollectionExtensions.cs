@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Substantive.Infrastructure.EmailSender.CustomSender;
+using FluentEmail.Core.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Substantive.Infrastructure.EmailSender;
@@ -50,6 +51,13 @@ public static class ServiceCollectionExtensions
                     senderOptions.SendGridOptions.ApiKey,
                     senderOptions.SendGridOptions.SandBoxMode
                 );
+                break;
+
+            case EmailServiceProvider.AzureAD:
+                // the caller binds AzureADOptions with services.Configure<AzureADOptions>(...)
+                services.AddMemoryCache();
+                services.AddSingleton<AzureADAuthentication>();
+                services.AddSingleton<ISender, AzureADMailSender>();
                 break;
         }
 
