@@ -29,7 +29,7 @@ internal static class LinkedResourceUtils
     {
         Type type = enumValue.GetType();
         System.Reflection.MemberInfo[] membersInfo = type.GetMember(enumValue.ToString());
-        IEnumerable<T> attributes = membersInfo[0].GetCustomAttributes<T>(false);
+        IEnumerable<T> attributes = membersInfo.Length == 0 ? [] : membersInfo[0].GetCustomAttributes<T>(false);
 
         return attributes.FirstOrDefault();
     }
