@@ -28,7 +28,7 @@ internal static class LinkedResourceUtils
     private static T GetAttributeOfType<T>(this Enum enumValue) where T : Attribute
     {
         Type type = enumValue.GetType();
-        System.Reflection.MemberInfo[] membersInfo = type.GetMember(enumValue.ToString());
+        MemberInfo[] membersInfo = type.GetMember(enumValue.ToString());
         IEnumerable<T> attributes = membersInfo.Length == 0 ? [] : membersInfo[0].GetCustomAttributes<T>(false);
 
         return attributes.FirstOrDefault();
