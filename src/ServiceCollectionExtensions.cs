@@ -29,7 +29,7 @@ public static class ServiceCollectionExtensions
             .AddFluentEmail(senderOptions.DefaultSender.EmailAddress, senderOptions.DefaultSender.Name)
             .AddRazorRenderer();
 
-        switch (senderOptions?.EmailServiceProvider)
+        switch (senderOptions.EmailServiceProvider)
         {
             case EmailServiceProvider.None:
                 break;
