@@ -93,7 +93,7 @@ internal class FluentEmailSender : IEmailSender
         if (!response.Successful)
         {
             var errorMessages = string.Join(", ", response.ErrorMessages.Where(s => !string.IsNullOrWhiteSpace(s)));
-            var recipients = string.Join(", ", mailMessage.Recipients.Select(i => i.EmailAddress).ToArray());
+            var recipients = string.Join(", ", mailMessage.Recipients.Select(i => i.EmailAddress));
 
             logger.LogSendEmailFailed(mailMessage.Sender?.EmailAddress ?? string.Empty, recipients, errorMessages);
             return false;
